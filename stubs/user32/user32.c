@@ -22,7 +22,7 @@ void *FindWindow(const char *class_name, const char *window_name)
 
 int SetForegroundWindow(void *handle)
 {
-    if (handle != window || !window[0])
+    if (handle != window)
         return 0;
     printf("Foreground window: %s\n", window);
     fflush(stdout);
