@@ -24,7 +24,7 @@ namespace Microsoft.Speech.Recognition
         SemanticValue Match(string[] words, int start, int end, CultureInfo culture);
     }
 
-    public class SpeechRecognitionEngine
+    public class SpeechRecognitionEngine : IDisposable
     {
         private readonly CultureInfo culture;
         private readonly List<Grammar> grammars = new List<Grammar>();
@@ -64,6 +64,12 @@ namespace Microsoft.Speech.Recognition
         }
 
         public void RecognizeAsyncCancel()
+        {
+            recognizing = false;
+        }
+
+        // Lets the input file go, as the real engine releases the audio device.
+        public void Dispose()
         {
             recognizing = false;
         }
