@@ -25,10 +25,10 @@ namespace vockspace
             createGrammarSamples(preset.blocks);
         }
 
-        private void createGrammarSamples(List<Block> presets)
+        private void createGrammarSamples(List<Block> blocks)
         {
             
-            foreach (var item in presets)
+            foreach (var item in blocks)
             {
                 Choices selectValues_tmp = new Choices();
 
